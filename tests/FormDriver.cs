@@ -24,8 +24,8 @@ namespace Tests {
             timer.Interval = 100;
             timer.Tick += (s, e) => {
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList()) {
-                    FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    Messages.Add(text == null ? box.Text : (string)text.GetValue(box));
+                    // Mono's message box keeps its text in this field; its Text is the caption.
+                    Messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
                     box.DialogResult = Answer;
                     box.Close();
                 }
