@@ -33,9 +33,11 @@ namespace Tests {
             Write("setup.exe", "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/setup.args\"\nexit 7\n");
             Write("ok.cmd", "echo ran > \"" + Folder + "/ok.ran\"\n");
             Write("fail.cmd", "exit 1\n");
+            File.WriteAllText(Path.Combine(Folder, "noexec.exe"), "#!/bin/sh\n");
             string log = Path.Combine(Folder, "install.log");
             FormDriver.WriteSetup(Config + "<WriteLog>True</WriteLog><LogFile>" + log + "</LogFile>",
-                FormDriver.Driver("1", "inf", "Inf", @"InstallTest\Inf")
+                FormDriver.Driver("0", "exe", "Not executable", @"InstallTest\noexec.exe")
+                + FormDriver.Driver("1", "inf", "Inf", @"InstallTest\Inf")
                 + FormDriver.Driver("2", "exe", "Exe", @"InstallTest\setup.exe", "0,7", "/S /v")
                 + FormDriver.Driver("3", "cmd", "Cmd", @"InstallTest\ok.cmd")
                 + FormDriver.Driver("4", "cmd", "Failing cmd", @"InstallTest\fail.cmd")
@@ -44,13 +46,13 @@ namespace Tests {
 
             using (FormDriver driver = new FormDriver(new MainFrm(false))) {
                 driver.Answer = DialogResult.No;
-                Assert.True(driver.PumpUntil(() => driver.Drivers.Items.Count == 5));
+                Assert.True(driver.PumpUntil(() => driver.Drivers.Items.Count == 6));
                 ((Button)driver.Form.Controls["btnInstall"]).PerformClick();
                 Assert.True(driver.PumpUntil(() => driver.Messages.Count == 1, 60));
 
                 Assert.StartsWith("You MUST restart this computer", driver.Messages[0]);
-                Assert.Equal(new[] { "Finished", "Finished", "Finished", "Error", "Error" },
-                    Enumerable.Range(0, 5).Select(i => driver.Row(i)[2]));
+                Assert.Equal(new[] { "Error", "Finished", "Finished", "Finished", "Error", "Error" },
+                    Enumerable.Range(0, 6).Select(i => driver.Row(i)[2]));
                 string infStore = Path.Combine(Environment.GetEnvironmentVariable("SystemRoot"), "INF");
                 Assert.Contains(Directory.GetFiles(infStore, "oem*.inf"), f => File.ReadAllText(f) == inf);
                 Assert.Equal("/S /v\n", File.ReadAllText(Path.Combine(Folder, "setup.args")));
@@ -60,7 +62,7 @@ namespace Tests {
 
                 driver.Form.Close();
                 string[] lines = File.ReadAllLines(log);
-                Assert.Equal(new[] { "Exit Code:0", "Exit Code:7", "Exit Code:0", "Exit Code:1", "Exit Code:2" },
+                Assert.Equal(new[] { "Exit Code:5", "Exit Code:0", "Exit Code:7", "Exit Code:0", "Exit Code:1", "Exit Code:2" },
                     lines.Where(l => l.StartsWith("Exit Code:")));
                 Assert.Contains("Name:  Missing exe", lines);
                 Assert.Contains("Parameter:/S /v", lines);

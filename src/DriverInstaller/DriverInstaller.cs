@@ -251,12 +251,17 @@ namespace DriverInstaller {
                 bgworkerInstaller.ReportProgress(i, "Installing");
                 int exitCode = 0;
                 
-                if (drivers[i].Type == DriverType.INF)
-                    exitCode = this.InstallInfDriver(drivers[i].Path);
-                else if(drivers[i].Type == DriverType.EXE)
-                    exitCode = this.InstallExeDriver(drivers[i].Path, drivers[i].SilentInstallParameter);
-                else
-                    exitCode = this.InstallCmdDriver(drivers[i].Path);
+                try {
+                    if (drivers[i].Type == DriverType.INF)
+                        exitCode = this.InstallInfDriver(drivers[i].Path);
+                    else if(drivers[i].Type == DriverType.EXE)
+                        exitCode = this.InstallExeDriver(drivers[i].Path, drivers[i].SilentInstallParameter);
+                    else
+                        exitCode = this.InstallCmdDriver(drivers[i].Path);
+                }
+                catch (Win32Exception ex) {
+                    exitCode = ex.NativeErrorCode;
+                }
 
                 if (!drivers[i].IsSuccessByCode(exitCode))
                     bgworkerInstaller.ReportProgress(i, "Error");
