@@ -12,6 +12,10 @@
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_PATH_NOT_FOUND 3
 #define ERROR_INVALID_DATA 13
+#define ERROR_INVALID_FLAGS 1004
+/* The copy styles that SetupCopyOEMInf takes: SP_COPY_DELETESOURCE, SP_COPY_REPLACEONLY, SP_COPY_NOOVERWRITE and
+   SP_COPY_OEMINF_CATALOG_ONLY. This stand-in refuses any other flag and carries out none of these. */
+#define COPY_STYLES 0x4000B
 
 static char *read_file(const char *path, long *size) {
     FILE *file = fopen(path, "rb");
@@ -62,6 +66,10 @@ int SetupCopyOEMInf(const char *source_inf, const char *media_location, int medi
     DIR *dir;
     struct dirent *entry;
 
+    if (copy_style & ~COPY_STYLES) {
+        errno = ERROR_INVALID_FLAGS;
+        return 0;
+    }
     snprintf(source, sizeof source, "%s", source_inf);
     for (char *c = source; *c; c++) {
         if (*c == '\\') *c = '/';

@@ -91,7 +91,7 @@ namespace AllaLin
 					// SPOST_PATH with a null media location records the INF's own folder as the
 					// source, so Windows can later find the package files beside TAURUS.inf when
 					// installing the driver.
-					if (!SetupCopyOEMInf(CurPath + filename, null, OemSourceMediaType.SPOST_PATH, OemCopyStyle.SP_COPY_REPLACE_BOOT_FILE, null, 0, ref inffilesize, null))
+					if (!SetupCopyOEMInf(CurPath + filename, null, OemSourceMediaType.SPOST_PATH, 0, null, 0, ref inffilesize, null))
 					{
 						Console.WriteLine("Driver Installing:" + CurPath + filename + "....Failed");
 					}
