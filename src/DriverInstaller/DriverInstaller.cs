@@ -196,12 +196,13 @@ namespace DriverInstaller {
             processInfo.CreateNoWindow = true;
             processInfo.Arguments = string.Format("/add-driver \"{0}\" /subdirs /install", dir + @"\*.inf");
             
-            Process process = new Process();
-            process.StartInfo = processInfo;
-            process.Start();
-            process.WaitForExit();
+            using (Process process = new Process()) {
+                process.StartInfo = processInfo;
+                process.Start();
+                process.WaitForExit();
             
-            return process.ExitCode;
+                return process.ExitCode;
+            }
         }
         
         private int InstallExeDriver(string path, string parameter) {
@@ -214,12 +215,13 @@ namespace DriverInstaller {
             processInfo.CreateNoWindow = true;
             processInfo.Arguments = parameter;            
 
-            Process process = new Process();
-            process.StartInfo = processInfo;
-            process.Start();
-            process.WaitForExit();
+            using (Process process = new Process()) {
+                process.StartInfo = processInfo;
+                process.Start();
+                process.WaitForExit();
 
-            return process.ExitCode;
+                return process.ExitCode;
+            }
         }
 		
 		private int InstallCmdDriver(string path) {
@@ -232,12 +234,13 @@ namespace DriverInstaller {
             processInfo.CreateNoWindow = true;
             processInfo.Arguments = string.Format("/c \"{0}\"", filepath);
 
-            Process process = new Process();
-            process.StartInfo = processInfo;
-            process.Start();
-            process.WaitForExit();
+            using (Process process = new Process()) {
+                process.StartInfo = processInfo;
+                process.Start();
+                process.WaitForExit();
 
-            return process.ExitCode;
+                return process.ExitCode;
+            }
         }
 
         private void BtnInstall_Click(object sender, EventArgs e) {

@@ -120,23 +120,24 @@ namespace DriverInstaller
 
             try
             {
-                Stream resource = GetType().Assembly.GetManifestResourceStream(sResource);
-
-                if (resource == null)
+                using (Stream resource = GetType().Assembly.GetManifestResourceStream(sResource))
                 {
-                    _history.AppendLine(string.Format("Could not find resource [{0}]", sResource));
-                }
-                else
-                {
-                    string path = Path.Combine(_commonDirectory, driver);
-                    // The buffer is sized from the stream length and filled with a single Read;
-                    // resource streams in the assembly support Length.
-                    byte[] data = new byte[resource.Length];
-                    resource.Read(data, 0, data.Length);
-                    File.WriteAllBytes(path, data);
+                    if (resource == null)
+                    {
+                        _history.AppendLine(string.Format("Could not find resource [{0}]", sResource));
+                    }
+                    else
+                    {
+                        string path = Path.Combine(_commonDirectory, driver);
+                        // The buffer is sized from the stream length and filled with a single Read;
+                        // resource streams in the assembly support Length.
+                        byte[] data = new byte[resource.Length];
+                        resource.Read(data, 0, data.Length);
+                        File.WriteAllBytes(path, data);
 
-                    _history.AppendLine(string.Format("Extracted [{0}]", driver));
-                    bExtract = true;
+                        _history.AppendLine(string.Format("Extracted [{0}]", driver));
+                        bExtract = true;
+                    }
                 }
             }
             catch (Exception ex)
@@ -197,15 +198,17 @@ namespace DriverInstaller
 
         private void ExtractResource(string resource, string path)
         {
-            Stream stream = GetType().Assembly.GetManifestResourceStream(resource);
-            if (stream == null)
+            using (Stream stream = GetType().Assembly.GetManifestResourceStream(resource))
             {
-                return;
-            }
+                if (stream == null)
+                {
+                    return;
+                }
 
-            byte[] ba = new byte[stream.Length];
-            stream.Read(ba, 0, ba.Length);
-            File.WriteAllBytes(path, ba);
+                byte[] ba = new byte[stream.Length];
+                stream.Read(ba, 0, ba.Length);
+                File.WriteAllBytes(path, ba);
+            }
         }
 
         [PrincipalPermission(SecurityAction.Demand, Role = @"BUILTIN\Administrators")]
