@@ -149,9 +149,9 @@ namespace DriverInstaller {
                     continue;
                 }
 
-                int test;
-                if (int.TryParse(order, out test)) {
-                    this.drivers.Add(new Driver(int.Parse(order), type, displayName, path, successCodes, silentInstallParameter));
+                int orderNumber;
+                if (int.TryParse(order, out orderNumber)) {
+                    this.drivers.Add(new Driver(orderNumber, type, displayName, path, successCodes, silentInstallParameter));
                 }
             }
 
