@@ -180,9 +180,9 @@ namespace DriverInstaller
                     // Read straight after the call, because SetLastError = true only keeps the
                     // code until the next API call that sets it.
                     var error = Marshal.GetLastWin32Error();
-                    var ex = new Win32Exception(error).Message;
-                    _history.AppendLine(ex);
-                    Console.WriteLine(ex);
+                    var message = new Win32Exception(error).Message;
+                    _history.AppendLine(message);
+                    Console.WriteLine(message);
                     // Waits for Enter so the operator can read the error before the console closes
                     // or moves on.
                     Console.ReadLine();
